@@ -99,10 +99,8 @@ public class FaceLive : MonoBehaviour
                     // with no dot IndexOf is -1 and the whole name is kept.
                     var index = n.IndexOf(".");
                     curBlendShape.blendName = n.Substring(index + 1);
-                    // meshIndex is i, the position in smrs, while the renderer is stored at the
-                    // next position of skinnedMeshRenderers; the two match only while every
-                    // earlier renderer also had blend shapes.
-                    curBlendShape.meshIndex = i;
+                    // meshIndex is the renderer's position in skinnedMeshRenderers, added just above.
+                    curBlendShape.meshIndex = skinnedMeshRenderers.Count - 1;
                     curBlendShape.blendIndex = j;
                     curBlendShape.blendValue = smrs[i].GetBlendShapeWeight(j);
                     // Dictionary.Add throws on a duplicate key, so two meshes with the same
