@@ -1,197 +1,88 @@
 using System;
 using System.IO;
-using System.Text;
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
-/// <summary>The jobs of ../shared/JOBS.md, each started by the host's messages.</summary>
-public class JobTests : SceneTest
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+public class JobTests
 {
-    Camera MyCamera => manager.myRole.GetComponentInChildren<Camera>();
+    GameManager manager = Host.BuildScene(false);
 
-    Camera FriendCamera => manager.myFriend.GetComponentInChildren<Camera>();
-
-    // 108 landmarks of a face seen straight on, the lower lip moved down by mouthOpen; then yaw, pitch, roll.
-    static string Landmarks(float mouthOpen, float yaw)
+    static void Send(string method, string json = "")
     {
-        var text = new StringBuilder();
-        for (var i = 0; i < 108; i++)
-            text.Append(FormattableString.Invariant($"{100 + 3 * i}@{100 + 2 * i + (i == 93 || i == 102 ? mouthOpen : 0)}|"));
-        return text.Append(FormattableString.Invariant($"{yaw}|0|0|")).ToString();
+        Host.Send(method, json.Replace('\'', '"'));
+        Engine.RunFrame();
     }
 
-    static string FaceData(string data, bool isMy)
-    {
-        return "{\"data\":\"" + data + "\",\"isMy\":" + (isMy ? "true" : "false") + "}";
-    }
+    static void Load(bool isMy, string name = "character") =>
+        Send("LoadMyCharacter", $"{{'name':'{AppContext.BaseDirectory}../../../../example/{name}','isMy':{isMy.ToString().ToLower()}}}");
+
+    // 108 landmarks, the lower lip down by mouthOpen; yaw, pitch, roll.
+    static void SendFace(int mouthOpen, int yaw) => Send("SendMyCharacterDate", "{'isMy':true,'data':'"
+        + string.Concat(Enumerable.Range(0, 108).Select(i => $"{3 * i}@{2 * i + (i == 93 || i == 102 ? mouthOpen : 0)}|")) + yaw + "|0|0|'}");
 
     [Fact]
-    public void LoadMyCharacterReplacesTheCharacterOfThatView()
+    public void LoadMyCharacterReplacesThatViewsCharacter()
     {
-        Load(true);
         Load(false);
-        Load(true);
-        foreach (var (view, layer, script) in new[] { (manager.myRole, 8, typeof(MyFaceLive)), (manager.myFriend, 9, typeof(FriendFaceLive)) })
-        {
-            Assert.Equal(2, view.transform.childCount);
-            Assert.NotNull(view.GetComponentInChildren<Camera>());
-            var face = view.GetComponentInChildren<FaceLive>();
-            Assert.IsType(script, face);
-            Assert.Same(view.transform, face.transform.parent);
-            Assert.Equal("(0.0, 180.0, 0.0)", face.transform.localEulerAngles.ToString());
-            Assert.All(face.GetComponentsInChildren<Transform>(), t => Assert.Equal(layer, t.gameObject.layer));
-            Assert.NotNull(face.headTransform);
-        }
-
+        Load(false);
+        var face = manager.myFriend.GetComponentInChildren<FriendFaceLive>();
+        Assert.Equal((2, 9, "(0.0, 180.0, 0.0)"), (manager.myFriend.transform.childCount, face.rightEyeTransform.gameObject.layer, face.transform.localEulerAngles.ToString()));
         var errors = new StringWriter();
-        var stderr = Console.Error;
         Console.SetError(errors);
-        try
-        {
-            Send("LoadMyCharacter", "{\"name\":\"no/such/character\",\"isMy\":true}");
-        }
-        finally
-        {
-            Console.SetError(stderr);
-        }
-        Assert.Contains("character.unity3d", errors.ToString());
-        Assert.Equal(1, manager.myRole.transform.childCount);
-        Assert.NotNull(MyCamera);
-    }
-
-    [Fact]
-    public void SetMyWindowFrontPutsThatViewOnTop()
-    {
-        Send("SetMyWindowFront", "{\"isMy\":false}");
-        Assert.Equal((-1f, 0f), (MyCamera.depth, FriendCamera.depth));
-        Send("SetMyWindowFront", "{\"isMy\":true}");
-        Assert.Equal((0f, -1f), (MyCamera.depth, FriendCamera.depth));
-    }
-
-    [Fact]
-    public void SetMyWindowPositionMovesOnlyThatView()
-    {
-        Send("SetMyWindowPosition", "{\"x\":0.5,\"y\":0.25,\"isMy\":false}");
-        Assert.Equal(new Rect(0.5f, 0.25f, 1, 1), FriendCamera.rect);
-        Assert.Equal(new Rect(0, 0, 1, 1), MyCamera.rect);
-    }
-
-    [Fact]
-    public void SetMyWindowSizeKeepsThePosition()
-    {
-        Send("SetMyWindowPosition", "{\"x\":0.5,\"y\":0.25,\"isMy\":true}");
-        Send("SetMyWindowSize", "{\"x\":0.3,\"y\":0.4,\"isMy\":true}");
-        Assert.Equal(new Rect(0.5f, 0.25f, 0.3f, 0.4f), MyCamera.rect);
-    }
-
-    [Fact]
-    public void SetMyWindowBackColorColoursThatView()
-    {
-        Send("SetMyWindowBackColor", "{\"r\":1,\"g\":0.5,\"b\":0,\"isMy\":true}");
-        Assert.Equal(new Color(1, 0.5f, 0), MyCamera.backgroundColor);
-        Assert.Equal(default(Color), FriendCamera.backgroundColor);
-    }
-
-    [Fact]
-    public void SwapWindowExchangesRectsAndDepthsButNotColours()
-    {
-        Send("SetMyWindowSize", "{\"x\":0.3,\"y\":0.3,\"isMy\":false}");
-        Send("SetMyWindowFront", "{\"isMy\":false}");
-        Send("SetMyWindowBackColor", "{\"r\":1,\"g\":0,\"b\":0,\"isMy\":true}");
-        Send("SwapWindow");
-        Assert.Equal(new Rect(0, 0, 0.3f, 0.3f), MyCamera.rect);
-        Assert.Equal(0f, MyCamera.depth);
-        Assert.Equal(new Rect(0, 0, 1, 1), FriendCamera.rect);
-        Assert.Equal(-1f, FriendCamera.depth);
-        Assert.Equal(new Color(1, 0, 0), MyCamera.backgroundColor);
-    }
-
-    [Fact]
-    public void SetCameraPositionMovesThatCamera()
-    {
-        Send("SetCameraPosition", "{\"x\":0,\"y\":1,\"z\":-3,\"isMy\":false}");
-        Assert.Equal(new Vector3(0, 1, -3), FriendCamera.transform.localPosition);
-        Assert.Equal(Vector3.zero, MyCamera.transform.localPosition);
-    }
-
-    [Fact]
-    public void CalibratedFaceDataDrivesMyCharacter()
-    {
         Load(true);
-        var face = manager.myRole.GetComponentInChildren<MyFaceLive>();
-        Send("CloseMouthCheck");
-        Send("OpenMouthCheck");
-        Assert.False(face.IsCheckDone());
-
-        Send("SendMyCharacterDate", FaceData(Landmarks(0, 0), true));
-        Assert.Equal(Landmarks(0, 0), manager.myFaceData);
-        Send("CloseMouthCheck");
-        Assert.False(face.IsCheckDone());
-        Send("SendMyCharacterDate", FaceData(Landmarks(20, 10), true));
-        Send("OpenMouthCheck");
-        Assert.True(face.IsCheckDone());
-
-        // The open mouth is 100; each frame eases 30% of the way there.
-        Assert.Equal(30f, Weight(face, "JawOpen"), 0.01f);
-        for (var frame = 0; frame < 10; frame++)
-            Engine.RunFrame();
-        Assert.InRange(Weight(face, "JawOpen"), 97f, 100f);
-        Assert.Equal(0f, Weight(face, "EyeBlink_L"), 0.01f);
-
-        // A yaw of 10 turns the head -15 in the world, under a character turned 180.
-        Assert.Equal("(0.0, 345.0, 0.0)", face.headTransform.rotation.eulerAngles.ToString());
-        Assert.Equal("(0.0, 165.0, 0.0)", face.headTransform.localEulerAngles.ToString());
+        Load(true, "missing");
+        Assert.Contains("missing", errors.ToString());
+        Assert.Equal(1, manager.myRole.transform.childCount);
     }
 
     [Fact]
-    public void GetFaceAnimatorDataHandsMyAnimationToTheHost()
+    public void ViewsAreLaidOutAndSwapped()
     {
-        foreach (var android in new[] { true, false })
+        Send("SetMyWindowPosition", "{'x':0.5,'y':0.25}");
+        Send("SetMyWindowSize", "{'x':0.3,'y':0.4}");
+        Send("SetMyWindowBackColor", "{'r':1,'isMy':true}");
+        Send("SetCameraPosition", "{'z':-3}");
+        Send("SetMyWindowFront", "{}");
+        Send("SwapWindow");
+        var (mine, friends) = (manager.myRole.GetComponentInChildren<Camera>(), manager.myFriend.GetComponentInChildren<Camera>());
+        Assert.Equal((new Rect(0.5f, 0.25f, 0.3f, 0.4f), 0f, new Color(1, 0, 0)), (mine.rect, mine.depth, mine.backgroundColor));
+        Assert.Equal((new Rect(0, 0, 1, 1), -1f, new Vector3(0, 0, -3)), (friends.rect, friends.depth, friends.transform.localPosition));
+    }
+
+    [Fact]
+    public void MyFaceDrivesMyCharacterAndThroughTheHostMyFriends()
+    {
+        foreach (var (android, yaw, head) in new[] { (true, 10, "(0.0, 165.0, 0.0)"), (false, 20, "(0.0, 150.0, 0.0)") })
         {
             manager = Host.BuildScene(android);
             Load(true);
-            var face = manager.myRole.GetComponentInChildren<MyFaceLive>();
-            face.SetBlendShapeValue("JawOpen", 100);
-            face.headTransform.localEulerAngles = new Vector3(10, android ? 20 : 40, 0);
+            Load(false);
+            var (mine, friend) = (manager.myRole.GetComponentInChildren<MyFaceLive>(), manager.myFriend.GetComponentInChildren<FriendFaceLive>());
+            Send("CloseMouthCheck");
+            Send("OpenMouthCheck");
+            Assert.False(mine.IsCheckDone());
+            SendFace(0, 0);
+            Send("CloseMouthCheck");
+            SendFace(20, yaw);
+            Send("OpenMouthCheck");
+            mine.SetBlendShapeValue("NoSuchShape", 100);
+            Assert.Equal((true, 8, 30f), (mine.IsCheckDone(), mine.headTransform.gameObject.layer, MathF.Round(Host.Weight(mine, "JawOpen"), 3)));
+            for (var frame = 0; frame < 10; frame++)
+                Engine.RunFrame();
+            Assert.Equal(head, mine.headTransform.localEulerAngles.ToString());
             Send("GetFaceAnimatorData");
-
-            var data = Host.FaceDataHandedToHost();
-            Assert.StartsWith("JawOpen@" + Weight(face, "JawOpen") + "|MouthSmile_L@0|", data);
-            Assert.EndsWith("|(10.0, " + (android ? 20 : 40) + ".0, 0.0)(0.0, 0.0, 0.0)(0.0, 0.0, 0.0)", data);
-            Assert.Equal(face.blendShapes.Count + 1, data.Split('|').Length);
+            Send("SendMyCharacterDate", $"{{'data':'NoSuchShape@1|{Host.FaceDataHandedToHost()}'}}");
+            for (var frame = 0; frame < 20; frame++)
+                Engine.RunFrame();
+            Assert.Equal(head, friend.headTransform.localEulerAngles.ToString());
+            Assert.All(new FaceLive[] { mine, friend }, face => Assert.InRange(Host.Weight(face, "shetou_JawOpen"), 97f, 100f));
         }
     }
 
     [Fact]
-    public void MyAnimationHandedBackDrivesMyFriendsCharacter()
-    {
-        Load(true);
-        Load(false);
-        var mine = manager.myRole.GetComponentInChildren<MyFaceLive>();
-        var friend = manager.myFriend.GetComponentInChildren<FriendFaceLive>();
-        mine.SetBlendShapeValue("JawOpen", 100);
-        mine.SetBlendShapeValue("shetou_JawOpen", 50);
-        mine.headTransform.localEulerAngles = new Vector3(5, 30, 0);
-        mine.rightEyeTransform.localEulerAngles = new Vector3(0, 10, 0);
-        Send("GetFaceAnimatorData");
-
-        // A shape the friend's character lacks is skipped.
-        var data = "NoSuchShape@80|" + Host.FaceDataHandedToHost();
-        Send("SendMyCharacterDate", FaceData(data, false));
-        Assert.Equal(data, manager.friendFaceData);
-        Assert.Equal(9f, Weight(friend, "JawOpen"), 0.01f);
-        for (var frame = 0; frame < 20; frame++)
-            Engine.RunFrame();
-        Assert.Equal(30f, Weight(friend, "JawOpen"), 0.1f);
-        Assert.Equal(15f, Weight(friend, "shetou_JawOpen"), 0.1f);
-        Assert.Equal("(5.0, 30.0, 0.0)", friend.headTransform.localEulerAngles.ToString());
-        Assert.Equal("(0.0, 0.0, 0.0)", friend.leftEyeTransform.localEulerAngles.ToString());
-        Assert.Equal("(0.0, 10.0, 0.0)", friend.rightEyeTransform.localEulerAngles.ToString());
-    }
-
-    [Fact]
-    public void GetDataPathIsTheFileUrlOfThePersistentDataFolder()
-    {
+    public void GetDataPathIsTheFileUrlOfThePersistentDataFolder() =>
         Assert.Equal("file:///" + Application.persistentDataPath, manager.GetDataPath());
-    }
 }

@@ -1,6 +1,4 @@
-/* Stand-in for the iOS app's native side, not the app: GameManager's [DllImport("__Internal")]
-   SendFriendFaceData lands here, built as lib__Internal.so beside the program. It keeps a copy of
-   the last string, which the host's part reads back with GetLastFriendFaceData. */
+/* Stand-in for the iOS app's native side: keeps the last string for the host. */
 #include <stdlib.h>
 #include <string.h>
 
@@ -9,7 +7,7 @@ static char *last;
 void SendFriendFaceData(const char *stringValue)
 {
     free(last);
-    last = stringValue ? strdup(stringValue) : NULL;
+    last = strdup(stringValue);
 }
 
 const char *GetLastFriendFaceData(void)
