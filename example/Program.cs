@@ -37,15 +37,14 @@ public static class Host
         var manager = BuildScene(args.FirstOrDefault() == "android");
         for (string line; (line = Console.ReadLine()?.Trim()) != null; Engine.RunFrame())
             if (line != "")
-                Send(line.Split(' ')[0], line.Substring(line.Split(' ')[0].Length).Trim());
+                Send(line.Split(' ')[0], line[line.Split(' ')[0].Length..].Trim());
         foreach (var view in new[] { manager.myRole, manager.myFriend })
         {
             var (c, face) = (view.GetComponentInChildren<Camera>(), view.GetComponentInChildren<FaceLive>());
-            var (r, b) = (c.rect, c.backgroundColor);
-            Console.WriteLine($"{view.name}: {r.x} {r.y} {r.width} {r.height} depth {c.depth} colour {b.r} {b.g} {b.b} at {c.transform.localPosition}");
+            var r = c.rect;
+            Console.WriteLine($"{view.name}: {r.x} {r.y} {r.width} {r.height} depth {c.depth}");
             if (face)
-                Console.WriteLine($"  {face.name} layer {face.gameObject.layer} {face.headTransform.localEulerAngles}{face.leftEyeTransform.localEulerAngles}"
-                    + $"{face.rightEyeTransform.localEulerAngles} {string.Join(" ", face.blendShapes.Keys.Where(k => Weight(face, k) != 0).Select(k => k + "@" + Weight(face, k)))}");
+                Console.WriteLine($"  head {face.headTransform.localEulerAngles} {string.Join(" ", face.blendShapes.Keys.Where(k => Weight(face, k) != 0).Select(k => k + "@" + Weight(face, k)))}");
         }
         Console.WriteLine("handed to the host: " + FaceDataHandedToHost());
     }

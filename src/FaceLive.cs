@@ -103,9 +103,8 @@ public class FaceLive : MonoBehaviour
                     curBlendShape.meshIndex = skinnedMeshRenderers.Count - 1;
                     curBlendShape.blendIndex = j;
                     curBlendShape.blendValue = smrs[i].GetBlendShapeWeight(j);
-                    // Dictionary.Add throws on a duplicate key, so two meshes with the same
-                    // stripped name stop the scan.
-                    blendShapes.Add(curBlendShape.blendName, curBlendShape);
+                    if (!blendShapes.ContainsKey(curBlendShape.blendName))
+                        blendShapes.Add(curBlendShape.blendName, curBlendShape);
                 }
             }
         }

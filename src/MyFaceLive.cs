@@ -178,12 +178,10 @@ public class MyFaceLive : FaceLive
             //歪嘴
             float aHorizontal = (markData[44].x - markData[93].x);
 
-            // A second write to MouthLeft this frame; it lerps the same weight again toward this
-            // value.
             if (aHorizontal > 0)
             {
-                float MouthLeft = (aHorizontal / (markData[43].y - markData[46].y)) * 500;
-                SetBlendShapeValue("MouthLeft", MouthLeft);
+                float MouthRight = (aHorizontal / (markData[43].y - markData[46].y)) * 500;
+                SetBlendShapeValue("MouthRight", MouthRight);
             }
             else
             {
@@ -208,13 +206,17 @@ public class MyFaceLive : FaceLive
             SetBlendShapeValue("jiemao_EyeBlink_R", EyeBlink_R);
 
             float proportion_2_leftBrows_V = (markData[33].y - markData[52].y) / proportion_2_faceVLenght; // 左眉毛和下点坐标
-            // Brows only move up from this check; nothing here lowers these shapes again.
             if ((proportion_2_leftBrows_V / proportion_1_leftBrows_V) >= 1)
             {
                 float BrowsU_L = ((proportion_2_leftBrows_V / proportion_1_leftBrows_V) - 1) * 500;
 
                 SetBlendShapeValue("BrowsU_L", BrowsU_L);
                 SetBlendShapeValue("meimao_BrowsU_L", BrowsU_L);
+            }
+            else
+            {
+                SetBlendShapeValue("BrowsU_L", 0);
+                SetBlendShapeValue("meimao_BrowsU_L", 0);
             }
 
 
@@ -225,6 +227,11 @@ public class MyFaceLive : FaceLive
 
                 SetBlendShapeValue("BrowsU_R", BrowsU_R);
                 SetBlendShapeValue("meimao_BrowsU_R", BrowsU_R);
+            }
+            else
+            {
+                SetBlendShapeValue("BrowsU_R", 0);
+                SetBlendShapeValue("meimao_BrowsU_R", 0);
             }
 
 
@@ -255,6 +262,11 @@ public class MyFaceLive : FaceLive
 
                 SetBlendShapeValue("BrowsU_C", BrowsU_C);
                 SetBlendShapeValue("meimao_BrowsU_C", BrowsU_C);
+            }
+            else
+            {
+                SetBlendShapeValue("BrowsU_C", 0);
+                SetBlendShapeValue("meimao_BrowsU_C", 0);
             }
 
             float proportion_2_mouthLenghta = (markData[90].x - markData[84].x) / proportion_2_mouthLenght;

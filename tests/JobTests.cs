@@ -19,9 +19,9 @@ public class JobTests
     static void Load(bool isMy, string name = "character") =>
         Send("LoadMyCharacter", $"{{'name':'{AppContext.BaseDirectory}../../../../example/{name}','isMy':{isMy.ToString().ToLower()}}}");
 
-    // 108 landmarks, the lower lip down by mouthOpen; yaw, pitch, roll.
-    static void SendFace(int mouthOpen, int yaw) => Send("SendMyCharacterDate", "{'isMy':true,'data':'"
-        + string.Concat(Enumerable.Range(0, 108).Select(i => $"{3 * i}@{2 * i + (i == 93 || i == 102 ? mouthOpen : 0)}|")) + yaw + "|0|0|'}");
+    // 108 landmarks, the lower lip down by mouthOpen, a brow by brow; yaw, pitch, roll.
+    static void SendFace(int mouthOpen, int yaw, int brow = 0) => Send("SendMyCharacterDate", "{'isMy':true,'data':'"
+        + string.Concat(Enumerable.Range(0, 108).Select(i => $"{-3 * i}@{2 * i + (i == 93 || i == 102 ? mouthOpen : i == 33 ? brow : 0)}|")) + yaw + "|0|0|'}");
 
     [Fact]
     public void LoadMyCharacterReplacesThatViewsCharacter()
@@ -70,6 +70,8 @@ public class JobTests
             Send("OpenMouthCheck");
             mine.SetBlendShapeValue("NoSuchShape", 100);
             Assert.Equal((true, 8, 30f), (mine.IsCheckDone(), mine.headTransform.gameObject.layer, MathF.Round(Host.Weight(mine, "JawOpen"), 3)));
+            SendFace(20, yaw, -20);
+            SendFace(20, yaw, 20);
             for (var frame = 0; frame < 10; frame++)
                 Engine.RunFrame();
             Assert.Equal(head, mine.headTransform.localEulerAngles.ToString());
@@ -79,6 +81,7 @@ public class JobTests
                 Engine.RunFrame();
             Assert.Equal(head, friend.headTransform.localEulerAngles.ToString());
             Assert.All(new FaceLive[] { mine, friend }, face => Assert.InRange(Host.Weight(face, "shetou_JawOpen"), 97f, 100f));
+            Assert.Equal((0f, 0f), (Host.Weight(mine, "MouthLeft"), MathF.Round(Host.Weight(mine, "BrowsU_L"))));
         }
     }
 

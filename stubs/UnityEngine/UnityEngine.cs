@@ -4,8 +4,8 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Text.Json;
+using static System.Reflection.BindingFlags;
 using N = System.Numerics;
 
 namespace UnityEngine;
@@ -29,7 +29,7 @@ public static class Engine // run by the host
     internal static void Call(MonoBehaviour behaviour, string methodName, string value = null)
     {
         for (var type = behaviour.GetType(); type != typeof(MonoBehaviour); type = type.BaseType)
-            if (type.GetMethod(methodName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly) is { } method)
+            if (type.GetMethod(methodName, Instance | Public | NonPublic | DeclaredOnly) is { } method)
             {
                 method.Invoke(behaviour, method.GetParameters().Length > 0 ? new[] { value } : null);
                 return;
@@ -259,7 +259,7 @@ public struct Color
 
 public static class Mathf
 {
-    public static float Lerp(float a, float b, float t) => a + (b - a) * Math.Clamp(t, 0, 1);
+    public static float Lerp(float a, float b, float t) => a + (b - a) * t;
 }
 
 public static class Debug
@@ -287,7 +287,7 @@ public struct LayerMask
         Array.IndexOf(File.ReadAllLines(AppContext.BaseDirectory + "ProjectSettings/TagManager.asset"), layerName);
 }
 
-// The Android side of Unity's Java bridge: fields in memory.
+// Unity's Java bridge: fields in memory.
 public class AndroidJavaObject
 {
     readonly Dictionary<string, object> fields = new();
