@@ -92,8 +92,7 @@ public class FaceLive : MonoBehaviour
                 //使用的时候大概就是这样操作    
                 for (int j = 0; j < mr.blendShapeCount; j++)
                 {
-                    BlendShape curBlendShape;
-                    curBlendShape = new BlendShape();
+                    BlendShape curBlendShape = new BlendShape();
                     var n = mr.GetBlendShapeName(j);
                     // Keeps the text after the first dot, so "head.JawOpen" becomes "JawOpen";
                     // with no dot IndexOf is -1 and the whole name is kept.

@@ -32,18 +32,15 @@ public class FriendFaceLive : FaceLive
 
         if(headTransform!=null)
         {
-            var quaternion = Quaternion.Euler(faceRotation);
-            headTransform.localRotation = quaternion;
+            headTransform.localRotation = Quaternion.Euler(faceRotation);
         }
         if(leftEyeTransform!=null)
         {
-            var quaternion = Quaternion.Euler(leftEyeRotation);
-            leftEyeTransform.localRotation = quaternion;
+            leftEyeTransform.localRotation = Quaternion.Euler(leftEyeRotation);
         }
         if (rightEyeTransform != null)
         {
-            var quaternion = Quaternion.Euler(rightEyeRotation);
-            rightEyeTransform.localRotation = quaternion;
+            rightEyeTransform.localRotation = Quaternion.Euler(rightEyeRotation);
         }
     }
     public void AnalysisData()
@@ -53,7 +50,7 @@ public class FriendFaceLive : FaceLive
         if (friendFaceData == string.Empty)
         {
             return;
-        };
+        }
         Analy(friendFaceData, blendShapes);
     }
 

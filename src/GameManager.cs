@@ -291,9 +291,7 @@ public class GameManager : MonoBehaviour
     /// <returns></returns>
     public string GetDataPath()
     {
-        string dataPath = string.Empty;
-
-        dataPath = "file:///" + Application.persistentDataPath;
+        string dataPath = "file:///" + Application.persistentDataPath;
 
         if (Application.platform == RuntimePlatform.Android)
         {
@@ -335,7 +333,7 @@ public class GameManager : MonoBehaviour
             GameObject childObj = parentGameObject.transform.GetChild(i).gameObject;
             if (childObj.GetComponent<Camera>())
                 continue;
-            Destroy(parentGameObject.transform.GetChild(i).gameObject);
+            Destroy(childObj);
         }
     }
 

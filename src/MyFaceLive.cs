@@ -281,8 +281,7 @@ public class MyFaceLive : FaceLive
             {
                 // Smoothed head angles times -1.5, set as world rotation; the eyes are not driven
                 // here.
-                var quaternion = Quaternion.Euler(faceRotation * -1.5f);
-                headTransform.rotation = quaternion;
+                headTransform.rotation = Quaternion.Euler(faceRotation * -1.5f);
             }
         }
     }
@@ -295,7 +294,7 @@ public class MyFaceLive : FaceLive
         if (myFaceData == string.Empty)
         {
             return;
-        };
+        }
         Analy(myFaceData, curMarkData);
     }
 
@@ -395,11 +394,7 @@ public class MyFaceLive : FaceLive
             float distance_square = Math.Abs(current[i].x - last_2[i].x) + Math.Abs(current[i].y - last_2[i].y);
             if (distance_square < 5)
             {
-                current[i] = new Vector2()
-                {
-                    x = last_2[i].x,
-                    y= last_2[i].y
-                };
+                current[i] = last_2[i];
                 continue;
             }
             /* 例如 temporary=5
@@ -453,12 +448,7 @@ public class MyFaceLive : FaceLive
         // Yaw counts double in the change measure.
         if (distance_square < 5)
         {
-            faceRotations[last] = new Vector3( )
-            {
-                x = last_2.x,
-                y = last_2.y,
-                z = last_2.z
-            };
+            faceRotations[last] = last_2;
            return faceRotations[last];
         }
         float[] scales;
