@@ -29,7 +29,7 @@ public class FaceLive : MonoBehaviour
     // Use this for initialization
     void Awake()
     {
-        Indent();
+        Init();
     }
     
     void Update()
@@ -46,7 +46,7 @@ public class FaceLive : MonoBehaviour
     /// Runs in Awake, so blendShapes and the head/eye transforms exist before any OnUpdate; a
     /// transform stays null when no Head of that Mark is found.
     /// </summary>
-    void Indent()
+    void Init()
     {
         blendShapes = new Dictionary<string, BlendShape>();
         skinnedMeshRenderers = new List<SkinnedMeshRenderer>();
@@ -84,16 +84,16 @@ public class FaceLive : MonoBehaviour
         var smrs = go.GetComponentsInChildren<SkinnedMeshRenderer>();
         for (int i = 0; i < smrs.Length; ++i)
         {
-            Mesh mr = smrs[i].sharedMesh;
-            if (mr.blendShapeCount > 0)
+            Mesh mesh = smrs[i].sharedMesh;
+            if (mesh.blendShapeCount > 0)
             {
                 // Only renderers that have blend shapes are kept.
                 skinnedMeshRenderers.Add(smrs[i]);
                 //使用的时候大概就是这样操作    
-                for (int j = 0; j < mr.blendShapeCount; j++)
+                for (int j = 0; j < mesh.blendShapeCount; j++)
                 {
                     BlendShape curBlendShape = new BlendShape();
-                    var n = mr.GetBlendShapeName(j);
+                    var n = mesh.GetBlendShapeName(j);
                     // Keeps the text after the first dot, so "head.JawOpen" becomes "JawOpen";
                     // with no dot IndexOf is -1 and the whole name is kept.
                     var index = n.IndexOf(".");

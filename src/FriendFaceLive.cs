@@ -25,9 +25,9 @@ public class FriendFaceLive : FaceLive
 
         // Runs every frame even without new data, so the shapes keep easing toward the last
         // received values.
-        foreach (var PS in blendShapes)
+        foreach (var pair in blendShapes)
         {
-            SetBlendShapeValue(PS.Key, PS.Value.blendValue);
+            SetBlendShapeValue(pair.Key, pair.Value.blendValue);
         }
 
         if(headTransform!=null)
@@ -51,14 +51,14 @@ public class FriendFaceLive : FaceLive
         {
             return;
         }
-        Analy(friendFaceData, blendShapes);
+        Parse(friendFaceData, blendShapes);
     }
 
     /// <summary>
     /// Format from MyFaceLive.GetAnimatorData: "name@value|" repeated, then three "(x, y, z)"
     /// vectors for head, left eye and right eye with no separator between them.
     /// </summary>
-    private void Analy(string data, Dictionary<string, BlendShape> friendBlendShapes)
+    private void Parse(string data, Dictionary<string, BlendShape> friendBlendShapes)
     {
         string[] split = data.Split('|');
         // The last '|' piece is the rotation text, so it is left out of the blend loop.
@@ -76,10 +76,10 @@ public class FriendFaceLive : FaceLive
         }
         // Splitting "(1, 2, 3)(4, 5, 6)(7, 8, 9)" on ')' gives "(1, 2, 3", "(4, 5, 6", "(7, 8, 9"
         // and an empty tail.
-        string[] x = split[split.Length - 1].Split(')');
-        string[] f = x[0].Replace("(", string.Empty).Replace(")", string.Empty).Split(',');
-        string[] l = x[1].Replace("(", string.Empty).Replace(")", string.Empty).Split(',');
-        string[] r = x[2].Replace("(", string.Empty).Replace(")", string.Empty).Split(',');
+        string[] angles = split[split.Length - 1].Split(')');
+        string[] f = angles[0].Replace("(", string.Empty).Replace(")", string.Empty).Split(',');
+        string[] l = angles[1].Replace("(", string.Empty).Replace(")", string.Empty).Split(',');
+        string[] r = angles[2].Replace("(", string.Empty).Replace(")", string.Empty).Split(',');
 
         // float.Parse uses the current culture, so both devices must format and read decimals the
         // same way.

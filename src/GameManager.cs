@@ -363,8 +363,8 @@ public class GameManager : MonoBehaviour
             {
                 // Only a GameObject containing a Head marker is used; with several, only the last
                 // is kept as go.
-                var AType = root[i].GetType().ToString();
-                switch (AType)
+                var typeName = root[i].GetType().ToString();
+                switch (typeName)
                 {
                     case "UnityEngine.GameObject":
                         GameObject gameObj = root[i] as GameObject;

@@ -61,7 +61,7 @@ public class MyFaceLive : FaceLive
     private Vector3 faceRotation = Vector3.zero;
 
     //相当于筛子的格子数量
-    private int temporary = 5;
+    private int windowSize = 5;
     //筛子
     private List<List<Vector2>> markDatas = new List<List<Vector2>>(); //列表的列表：数组数组 当前点坐标+ 三个角度
     private List<Vector3> faceRotations = new List<Vector3>();
@@ -295,10 +295,10 @@ public class MyFaceLive : FaceLive
         {
             return;
         }
-        Analy(myFaceData, curMarkData);
+        Parse(myFaceData, curMarkData);
     }
 
-    private void Analy(string data, List<Vector2> list)
+    private void Parse(string data, List<Vector2> list)
     {
         list.Clear();
         string[] split = data.Split('|');
@@ -351,7 +351,7 @@ public class MyFaceLive : FaceLive
     /// </summary>
     private void GetMean()
     {
-        if (markDatas.Count < temporary)
+        if (markDatas.Count < windowSize)
         {
             markDatas.Add(new List<Vector2>(curMarkData));
         }
@@ -361,7 +361,7 @@ public class MyFaceLive : FaceLive
             markDatas.Add(new List<Vector2>(curMarkData));
         }
 
-        if (faceRotations.Count < temporary)
+        if (faceRotations.Count < windowSize)
         {
             faceRotations.Add(curFaceRotation);
         }
@@ -372,12 +372,12 @@ public class MyFaceLive : FaceLive
         }
 
         // Rotation is smoothed first because straighten reads the newest stored roll.
-        faceRotation = danger_avg_rotation();
+        faceRotation = AverageRotation();
         straighten();
-        markData = danger_avg_mark_data();
+        markData = AverageMarkData();
     }
 
-    private List<Vector2> danger_avg_mark_data()
+    private List<Vector2> AverageMarkData()
     {
         //测定的个数
         var last = markDatas.Count - 1;
@@ -385,19 +385,19 @@ public class MyFaceLive : FaceLive
         {
             return markDatas[last];
         }
-        var last_2 = markDatas[last - 1];
+        var previous = markDatas[last - 1];
         var current = markDatas.Last();
         for (var i = 0; i < current.Count; ++i)
         {
             // A sum of x and y gaps, not a squared distance; under 5 the point is held at the
             // previous frame to stop jitter.
-            float distance_square = Math.Abs(current[i].x - last_2[i].x) + Math.Abs(current[i].y - last_2[i].y);
-            if (distance_square < 5)
+            float distance = Math.Abs(current[i].x - previous[i].x) + Math.Abs(current[i].y - previous[i].y);
+            if (distance < 5)
             {
-                current[i] = last_2[i];
+                current[i] = previous[i];
                 continue;
             }
-            /* 例如 temporary=5
+            /* 例如 windowSize=5
              *  0. 1前点的%比 
                 1. 2前点的%比 
                 2. 3前点的%比 
@@ -407,7 +407,7 @@ public class MyFaceLive : FaceLive
             float[] scales;
 
             //每个点的百分比（取决于测点个数和每个点的百分比）当前数组=当前数据*当前比例 
-            if (distance_square < 13)
+            if (distance < 13)
             {
                 // Index j weights frame j, oldest first, and the last entry weights the current
                 // frame. Small moves trust history; large moves favour the newest frame. Each set
@@ -431,28 +431,28 @@ public class MyFaceLive : FaceLive
         return current;
     }
 
-    private Vector3 danger_avg_rotation()
+    private Vector3 AverageRotation()
     {
         var last = faceRotations.Count - 1;
         if (last < 1)
         {
             return faceRotations[last];
         }
-        var last_2 = faceRotations[last - 1];
+        var previous = faceRotations[last - 1];
         var current = faceRotations.Last();
 
-        float distance_square = Math.Abs(current.x - last_2.x)
-                                + Math.Abs(current.y - last_2.y) * 2
-                                + Math.Abs(current.z - last_2.z);
+        float distance = Math.Abs(current.x - previous.x)
+                         + Math.Abs(current.y - previous.y) * 2
+                         + Math.Abs(current.z - previous.z);
 
         // Yaw counts double in the change measure.
-        if (distance_square < 5)
+        if (distance < 5)
         {
-            faceRotations[last] = last_2;
+            faceRotations[last] = previous;
            return faceRotations[last];
         }
         float[] scales;
-        if (distance_square < 13)
+        if (distance < 13)
         {
             scales = new float[] { 0.25f, 0.25f, 0.25f, 0.15f, 0.1f };
         }
@@ -495,7 +495,7 @@ public class MyFaceLive : FaceLive
     public void CloseMouthCheck()
     {
         // Reads the raw current frame into markData without smoothing or roll correction.
-        Analy(myFaceData, markData);
+        Parse(myFaceData, markData);
 
         float proportion_2_mouthLenght = markData[61].x - markData[52].x;
         float proportion_2_faceVLenght = markData[43].y - markData[49].y;
@@ -524,7 +524,7 @@ public class MyFaceLive : FaceLive
 
     public void OpenMouthCheck()
     {
-        Analy(myFaceData, markData);
+        Parse(myFaceData, markData);
         float proportion_2_mouthLenght = markData[61].x - markData[52].x;
         float proportion_2_faceVLenght = markData[43].y - markData[49].y;
         proportion_2_openMouth = (((markData[87].y + markData[98].y) / 2) - ((markData[102].y + markData[93].y) / 2))
